@@ -155,6 +155,8 @@ namespace SmartDeviceProject1
 			// through Invoke.
 			Thread t = new Thread(new ThreadStart(StartSplash));
 			t.Start();
+			// update_progressbar and OnPaint use the splash, so its object must exist first.
+			while (splash == null) Thread.Sleep(10);
 
 			try
 			{
@@ -467,11 +469,12 @@ namespace SmartDeviceProject1
 
             save_config();
 
-            // The Windows Media Player COM object is released explicitly, and the static is set to
-            // null so no later code uses the released object.
+            // The Windows Media Player COM object is released explicitly (a player that is not a
+            // COM object has nothing to release), and the static is set to null so no later code
+            // uses the released object.
             if (SmartDeviceProject1.MM.stream_player != null)
             {
-                Marshal.FinalReleaseComObject(stream_player);
+                if (Marshal.IsComObject(stream_player)) Marshal.FinalReleaseComObject(stream_player);
                 SmartDeviceProject1.MM.stream_player = null;
             }
 
