@@ -460,6 +460,9 @@ namespace SmartDeviceProject1
 			this.Load += new System.EventHandler(this.MM_Load);
             this.Resize += new System.EventHandler(this.MM_Resize);
             this.GotFocus += new System.EventHandler(this.MM_GotFocus);
+            // Under Mono a form whose control holds the focus gets no GotFocus of its own: it is
+            // Activated when it regains the focus.
+            this.Activated += new System.EventHandler(this.MM_GotFocus);
             this.ResumeLayout(false);
 		}
 
