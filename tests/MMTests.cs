@@ -76,6 +76,21 @@ public class MMTests : IDisposable
         return list.SelectNodes("/stations/station/" + what);
     }
 
+    // Runs a step while nothing answers for the station server.
+    static void WithoutServer(Action step)
+    {
+        IWebProxy server = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+        try
+        {
+            step();
+        }
+        finally
+        {
+            WebRequest.DefaultWebProxy = server;
+        }
+    }
+
     static void Config(string favourites, string ids)
     {
         File.WriteAllText("\\Temp\\mm_tmp\\config.xml", "<xml><language>en</language><volume>50</volume><favourites>" + favourites + "</favourites><stationid>" + ids + "</stationid></xml>");
@@ -139,16 +154,7 @@ public class MMTests : IDisposable
     public void ConnectionCheckFailsWhenTheServerDoesNotAnswer()
     {
         Start();
-        IWebProxy server = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
-        try
-        {
-            Assert.False(mm.detect_connection());
-        }
-        finally
-        {
-            WebRequest.DefaultWebProxy = server;
-        }
+        WithoutServer(() => Assert.False(mm.detect_connection()));
         Assert.True(mm.detect_connection());
         Get<HttpWebResponse>(mm, "response").Close();
     }
@@ -212,18 +218,12 @@ public class MMTests : IDisposable
     {
         MM.glob_fav = "off";
         all_stations stations = new all_stations();
-        IWebProxy server = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
-        try
+        WithoutServer(() =>
         {
             Assert.Throws<WebException>(() => stations.get_station_ids());
             stations.get_station_details();
             Assert.False(stations.has_station_details);
-        }
-        finally
-        {
-            WebRequest.DefaultWebProxy = server;
-        }
+        });
 
         // A logo that the server does not give stays unstored, and the list shows a blank one.
         stations.get_station_ids();
