@@ -171,7 +171,7 @@ namespace SmartDeviceProject1
 			}
 			finally
 			{
-				start_form();
+				start_form(e);
 			}
 		}
 
@@ -217,19 +217,20 @@ namespace SmartDeviceProject1
             return d;
         }
 
-        private void start_form()
+        private void start_form(string e)
         {
             try
             {
                 // isthesame selects the cached path, which loads logos from local storage only.
                 // Otherwise logo URLs are fetched first and then the local copies are loaded. Both
-                // paths repeat the details fetch until has_station_details is set, so a server
-                // that never answers keeps this loop spinning.
+                // paths repeat the details fetch until has_station_details is set. A fetch that
+                // fails asks Retry/Cancel as the connection check does; Cancel ends the program.
                 if (allStations.isthesame)
                 {
-                    while (!allStations.has_station_details)
+                    while (!allStations.has_station_details && !exit)
                     {
                         allStations.get_station_details();
+                        exit = !allStations.has_station_details && MessageBox.Show(e, err_lbl, MessageBoxButtons.RetryCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1) == DialogResult.Cancel;
                     }
                     update_progressbar(50);
 
@@ -239,9 +240,10 @@ namespace SmartDeviceProject1
                 }
                 else
                 {
-                    while (!allStations.has_station_details)
+                    while (!allStations.has_station_details && !exit)
                     {
                         allStations.get_station_details();
+                        exit = !allStations.has_station_details && MessageBox.Show(e, err_lbl, MessageBoxButtons.RetryCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1) == DialogResult.Cancel;
                     }
                     update_progressbar(10);
 
@@ -265,6 +267,12 @@ namespace SmartDeviceProject1
                 // station data is loaded. Before this call the list view and menu items do not
                 // exist, so no handler may touch them earlier.
                 InitializeComponent();
+
+                if (exit)
+                {
+                    CloseSplash();
+                    Application.Exit();
+                }
             }
         }
 

@@ -91,6 +91,25 @@ public class MMTests : IDisposable
         }
     }
 
+    // The station server's answers left before it stops answering, or -1 for no end.
+    static int answers = -1;
+
+    class StationServer : IWebRequestCreate
+    {
+        public WebRequest Create(Uri uri)
+        {
+            WebRequest request = WebRequest.CreateDefault(uri);
+            if (answers == 0) request.Proxy = new WebProxy("http://127.0.0.1:1");
+            else if (answers > 0) answers--;
+            return request;
+        }
+    }
+
+    static MMTests()
+    {
+        WebRequest.RegisterPrefix("http://www.dalleren.example/", new StationServer());
+    }
+
     static void Config(string favourites, string ids)
     {
         File.WriteAllText("\\Temp\\mm_tmp\\config.xml", "<xml><language>en</language><volume>50</volume><favourites>" + favourites + "</favourites><stationid>" + ids + "</stationid></xml>");
@@ -151,9 +170,26 @@ public class MMTests : IDisposable
     }
 
     [Fact]
-    public void ConnectionCheckFailsWhenTheServerDoesNotAnswer()
+    public void ConnectionCheckFailsWhenTheServerDoesNotAnswerAndFailedDetailsAskRetry()
     {
+        // The server answers the check and the ids, then nothing until Retry is pressed.
+        answers = 2;
+        Form asked = null;
+        new Thread(() =>
+        {
+            for (int i = 0; i < 250 && asked == null; i++)
+            {
+                Thread.Sleep(20);
+                // Read by index: the main thread adds the dialog meanwhile.
+                for (int j = 0; j < Application.OpenForms.Count; j++) if (Application.OpenForms[j].Text == "BRIVARO FM Miasto Muzyki") asked = Application.OpenForms[j];
+            }
+            answers = -1;
+            if (asked != null) asked.Invoke(new MethodInvoker(delegate { asked.DialogResult = DialogResult.Retry; }));
+        }).Start();
         Start();
+        Assert.NotNull(asked);
+        Assert.Equal(Server("name").Count, Rows().Length);
+
         WithoutServer(() => Assert.False(mm.detect_connection()));
         Assert.True(mm.detect_connection());
         Get<HttpWebResponse>(mm, "response").Close();
