@@ -155,8 +155,9 @@ namespace SmartDeviceProject1
 			// through Invoke.
 			Thread t = new Thread(new ThreadStart(StartSplash));
 			t.Start();
-			// update_progressbar and OnPaint use the splash, so its object must exist first.
-			while (splash == null) Thread.Sleep(10);
+			// update_progressbar and OnPaint use the splash, so its window must exist first: until
+			// then InvokeRequired is false on every thread.
+			while (splash == null || !splash.IsHandleCreated) Thread.Sleep(10);
 
 			try
 			{
