@@ -198,14 +198,15 @@ namespace SmartDeviceProject1
                 {
                     // Treats the server as reachable only when the status description text equals
                     // "OK", the name of HttpStatusCode.OK. A 200 response whose reason phrase
-                    // reads differently counts as a failed connection, and an exception leaves
-                    // response null, which also counts as a failure.
+                    // reads differently counts as a failed connection and is closed, and an
+                    // exception leaves response null, which also counts as a failure.
                     if (response.StatusDescription.ToString().Equals(HttpStatusCode.OK.ToString()))
                     {
                         d = true;
                     }
                     else
                     {
+                        response.Close();
                         d = false;
                     }
                 }
