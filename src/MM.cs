@@ -559,6 +559,9 @@ namespace SmartDeviceProject1
                     g.Dispose();
                     pg.Dispose();
                     p.Dispose();
+                    font.Dispose();
+                    brush.Dispose();
+                    format.Dispose();
                 }
                 catch
                 {
