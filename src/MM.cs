@@ -599,9 +599,16 @@ namespace SmartDeviceProject1
                 if (reload)
                 {
                     Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                    allStations.get_station_ids();
-                    allStations.get_station_details();
-                    allStations.get_station_logos_local_all();
+                    // A server that does not answer leaves the list as it was.
+                    try
+                    {
+                        allStations.get_station_ids();
+                        allStations.get_station_details();
+                        allStations.get_station_logos_local_all();
+                    }
+                    catch (WebException)
+                    {
+                    }
                 }
             }
 

@@ -234,6 +234,9 @@ public class MMTests : IDisposable
         Assert.Equal(Server("name").Count, Rows().Length);
         new config_app();
         Assert.Equal("off", MM.glob_fav);
+        // Without the server the list stays as it was.
+        WithoutServer(() => Get<MenuItem>(mm, "menu_right_ulubione").PerformClick());
+        Assert.Equal(Server("name").Count, Rows().Length);
     }
 
     [Fact]
