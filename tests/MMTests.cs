@@ -79,15 +79,14 @@ public class MMTests : IDisposable
     // Runs a step while nothing answers for the station server.
     static void WithoutServer(Action step)
     {
-        IWebProxy server = WebRequest.DefaultWebProxy;
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+        answers = 0;
         try
         {
             step();
         }
         finally
         {
-            WebRequest.DefaultWebProxy = server;
+            answers = -1;
         }
     }
 
