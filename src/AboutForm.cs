@@ -44,7 +44,7 @@ namespace SmartDeviceProject1
             this.label_about.Font = new Font("Tahoma", 12, FontStyle.Regular);
             this.label_about.ForeColor = Color.White;
             this.label_about.Name = "label_about";
-            this.label_about.Text = "BRIVARO FM Miasto Muzyki\n" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            this.label_about.Text = "BRIVARO FM Miasto Muzyki\n" + Assembly.GetExecutingAssembly().GetName().Version;
             this.label_about.TextAlign = ContentAlignment.MiddleCenter;
             //
             // button_ok

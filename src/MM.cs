@@ -200,7 +200,7 @@ namespace SmartDeviceProject1
                     // "OK", the name of HttpStatusCode.OK. A 200 response whose reason phrase
                     // reads differently counts as a failed connection and is closed, and an
                     // exception leaves response null, which also counts as a failure.
-                    if (response.StatusDescription.ToString().Equals(HttpStatusCode.OK.ToString()))
+                    if (response.StatusDescription.Equals(HttpStatusCode.OK.ToString()))
                     {
                         d = true;
                     }
