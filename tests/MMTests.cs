@@ -1,4 +1,4 @@
-// Miasto Muzyki's jobs, each started as Main starts the program (new MM(), shown), against the station
+// What Miasto Muzyki does, each started as Main starts the program (new MM(), shown), against the station
 // server stand-in that run.sh starts, with MONO_IOMAP so that the device paths work as they are.
 using System;
 using System.Drawing;
